@@ -769,9 +769,8 @@ namespace OntologyTool.Core.LibrariesCache
                                 if (semanticGraph[item].IdA != semanticGraph[semanticGraphIterator].Id)
                                     continue;
 
-                                // Chance is compared against the parent edge, not against the edge
-                                // being replaced.
-                                if (conceptEntityList[currentConceptIndex].Chance <= semanticGraph[semanticGraphIterator].Chance) //Новый вариант концепта является предпочтительнее(каждое слово сильнее)
+                                // Chance is compared against the edge being replaced.
+                                if (conceptEntityList[currentConceptIndex].Chance <= semanticGraph[item].Chance) //Новый вариант концепта является предпочтительнее(каждое слово сильнее)
                                     continue;
 
                                 semanticGraph[item] = new SemanticGraphEdge()

@@ -245,5 +245,14 @@ namespace OntologyTool.Core.Tests
 
             Assert.Equal(Concept(6), edge.IdB);
         }
+
+        [Fact]
+        public void AtTheChildLayerAConceptReplacesAnEdgeOnlyWithAHigherChanceThanThatEdge()
+        {
+            LibrariesCacheData cache = Load();
+
+            Assert.Equal(Concept(2), Construct(cache, Parsed(1, 20, 0.1, 0), Parsed(2, 21, 0.9, 1, 2), Parsed(5, 21, 0.5, 1))[1].IdB);
+            Assert.Equal(Concept(6), Construct(cache, Parsed(1, 20, 0.1, 0), Parsed(2, 21, 0.9, 1, 2), Parsed(6, 21, 0.95, 1))[1].IdB);
+        }
     }
 }
