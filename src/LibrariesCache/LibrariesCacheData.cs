@@ -84,8 +84,9 @@ namespace OntologyTool.Core.LibrariesCache
         {
             Dictionary<ulong, FieldsConceptDB> _beloidList = new Dictionary<ulong, FieldsConceptDB>();
 
-            // Every cache dictionary is replaced before the fetch. If anything below throws,
-            // readers see empty or partial maps and never the previous data.
+            // Every cache dictionary is replaced before the fetch. If anything below throws, the
+            // previous maps are put back, so readers keep the last loaded data.
+            var previousCache = (_parentIdDictionary, _libraryTree, _libraryTreeGroupByLevel, _contextConnection, _genericRelationsDictionary, _conceptGenericRelationsDictionary);
             _parentIdDictionary = new Dictionary<ulong, HashSet<ulong>>();
             _libraryTree = new Dictionary<ulong, SemanticGraphVertex>();
             _libraryTreeGroupByLevel = new Dictionary<ulong, List<SemanticGraphVertex>>();
@@ -123,7 +124,7 @@ namespace OntologyTool.Core.LibrariesCache
 
                     // Children are grouped under the parent's composite id. A ParentId that is
                     // absent from the fetched set throws KeyNotFoundException here, and the catch
-                    // below only logs it, which leaves the cache partly filled.
+                    // below logs it.
                     _parentIdDictionary[LibId.GetULongId(913, responce.Result[id].ParentId.Value)].Add(_uid);
                 }
 
@@ -133,6 +134,9 @@ namespace OntologyTool.Core.LibrariesCache
             }
             catch (Exception ex)
             {
+                // A failed first load has no previous maps and keeps what it got.
+                if (previousCache._libraryTree != null)
+                    (_parentIdDictionary, _libraryTree, _libraryTreeGroupByLevel, _contextConnection, _genericRelationsDictionary, _conceptGenericRelationsDictionary) = previousCache;
                 _logTransmitter.SendError(ex);
             }
 
@@ -533,15 +537,16 @@ namespace OntologyTool.Core.LibrariesCache
         {
             // The mode chooses which dictionary gets filled. The ruleId entry must already exist
             // there, or this throws.
+            HashSet<ulong> reached;
             if (genericRelationsRule == GenericRelationsType.NotInicialized)
-                _conceptGenericRelationsDictionary[ruleId].UnionWith(relationsDictionary[elementId]);
+                reached = _conceptGenericRelationsDictionary[ruleId];
             else
-                _genericRelationsDictionary[ruleId].UnionWith(relationsDictionary[elementId]);
+                reached = _genericRelationsDictionary[ruleId];
 
-            // Nothing tracks visited nodes. A cycle in the relations would recurse until the stack
-            // overflows, because the server's depth limit does not bound this walk.
+            // Only a relation reached for the first time is followed, so a cycle or converging
+            // paths are walked once.
             foreach (ulong relation in relationsDictionary[elementId])
-                if (relationsDictionary.ContainsKey(relation))
+                if (reached.Add(relation) && relationsDictionary.ContainsKey(relation))
                     ProcessGenericRelations(relation, ref ruleId, ref relationsDictionary, ref genericRelationsRule);
         }
 
@@ -608,8 +613,8 @@ namespace OntologyTool.Core.LibrariesCache
                         {
                             Id = (ulong)savedConceptIndex,
                             OnthologyId = anthologyElementId,
-                            Level = (ulong)_libraryTree[anthologyElementId].EdgeType.IdB,
-                            Lib = (ulong)_libraryTree[anthologyElementId].Beloid.IdB,
+                            Level = (ulong)(_libraryTree[anthologyElementId].EdgeType?.IdB ?? 0),
+                            Lib = (ulong)(_libraryTree[anthologyElementId].Beloid?.IdB ?? 0),
                             IdA = LibId.GetULongId((ushort)startPoint.Lib, (uint)startPoint.Id),
                             LevelA = 0,
                             IdB = conceptEntityList[currentConceptIndex].IdConcept,
@@ -624,8 +629,8 @@ namespace OntologyTool.Core.LibrariesCache
                         {
                             Id = (ulong)semanticGraph.Count,
                             OnthologyId = anthologyElementId,
-                            Level = (ulong)_libraryTree[anthologyElementId].EdgeType.IdB,
-                            Lib = (ulong)_libraryTree[anthologyElementId].Beloid.IdB,
+                            Level = (ulong)(_libraryTree[anthologyElementId].EdgeType?.IdB ?? 0),
+                            Lib = (ulong)(_libraryTree[anthologyElementId].Beloid?.IdB ?? 0),
                             IdA = LibId.GetULongId((ushort)startPoint.Lib, (uint)startPoint.Id),
                             LevelA = 0,
                             IdB = conceptEntityList[currentConceptIndex].IdConcept,
@@ -742,6 +747,11 @@ namespace OntologyTool.Core.LibrariesCache
 
                 for (int semanticGraphIterator = 0; semanticGraphIterator < semanticGraph.Count; semanticGraphIterator++)
                 {
+                    // A concept added under one parent is not added again under a later one. A
+                    // replacing concept goes on to the edges it covers under later parents.
+                    if (conceptEntityList[currentConceptIndex].Used && !rewriteConcept)
+                        break;
+
                     if (semanticGraph[semanticGraphIterator].Layer != nextLayerValue - 1)
                         continue;
 
@@ -777,8 +787,8 @@ namespace OntologyTool.Core.LibrariesCache
                                 {
                                     Id = (ulong)item,
                                     OnthologyId = matchingElementId,
-                                    Level = (ulong)_libraryTree[matchingElementId].EdgeType.IdB,
-                                    Lib = (ulong)_libraryTree[matchingElementId].Beloid.IdB,
+                                    Level = (ulong)(_libraryTree[matchingElementId].EdgeType?.IdB ?? 0),
+                                    Lib = (ulong)(_libraryTree[matchingElementId].Beloid?.IdB ?? 0),
                                     IdA = semanticGraph[semanticGraphIterator].Id,
                                     LevelA = 0,
                                     IdB = conceptEntityList[currentConceptIndex].IdConcept,
@@ -795,8 +805,8 @@ namespace OntologyTool.Core.LibrariesCache
                             {
                                 Id = (ulong)semanticGraph.Count,
                                 OnthologyId = matchingElementId,
-                                Level = (ulong)_libraryTree[matchingElementId].EdgeType.IdB,
-                                Lib = (ulong)_libraryTree[matchingElementId].Beloid.IdB,
+                                Level = (ulong)(_libraryTree[matchingElementId].EdgeType?.IdB ?? 0),
+                                Lib = (ulong)(_libraryTree[matchingElementId].Beloid?.IdB ?? 0),
                                 IdA = semanticGraph[semanticGraphIterator].Id,
                                 LevelA = 0,
                                 IdB = conceptEntityList[currentConceptIndex].IdConcept,
@@ -808,8 +818,7 @@ namespace OntologyTool.Core.LibrariesCache
                             });
 
                         // Each concept is placed under at most one child item of each parent
-                        // tried. The outer loop goes on over other parents, but later parents see
-                        // Used and still match, because Used is not checked again there.
+                        // tried.
                         conceptEntityList[currentConceptIndex].Used = true;
                         break;
                     }
@@ -952,14 +961,14 @@ namespace OntologyTool.Core.LibrariesCache
 
         /// <summary>
         /// This is a linear scan returning the first vertex whose Beloid, and some base and key
-        /// seroid, carry the given ids. It throws if a vertex has no Beloid.
+        /// seroid, carry the given ids. A vertex without a Beloid is passed over.
         /// </summary>
         public SemanticGraphVertex GetOntologyTool(uint beloidId, uint baseSeroidId, uint crucialSeroidId)
         {
             foreach (ulong id in _libraryTree.Keys)
             {
                 SemanticGraphVertex sgv = _libraryTree[id];
-                if (sgv.Beloid.Id == beloidId)
+                if (sgv.Beloid?.Id == beloidId)
                 {
                     SemanticGraphVertexSeroid tempSeroidBase = null;
                     SemanticGraphVertexSeroid tempSeroidCrucial = null;

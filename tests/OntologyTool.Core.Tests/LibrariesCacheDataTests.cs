@@ -112,6 +112,7 @@ namespace OntologyTool.Core.Tests
         [Fact]
         public void GetOntologyToolFindsAnItemByBeloidBaseAndKeySeroid()
         {
+            _knowledgeBase.AddConcept(913, new FieldsConceptDB { Id = 9, ParentId = 1 });
             LibrariesCacheData cache = Load();
 
             Assert.Equal(1u, cache.GetOntologyTool(101u, 501u, 502u).Id);
@@ -138,15 +139,23 @@ namespace OntologyTool.Core.Tests
         [Fact]
         public void ConstructSemanticGraphPlacesConceptsOnTheRootAndItsChildren()
         {
+            _knowledgeBase.AddRecord(Concept(3), Concept(7), 505, 1051);
+            _knowledgeBase.AddRecord(Concept(7), Concept(3), 506, 1051);
+            _knowledgeBase.AddConcept(913, new FieldsConceptDB { Id = 9, ParentId = 1 });
+            _knowledgeBase.AddRecord(Item(9), Level(11), 309, 1976);
+            _knowledgeBase.AddRecord(Item(9), Level(29), 409, 1977, 1);
             LibrariesCacheData cache = Load();
 
-            List<SemanticGraphEdge> semanticGraph = Construct(cache, Parsed(1, 20, 0.9, 0), Parsed(2, 21, 0.8, 1), Parsed(3, 30, 0.7, 2));
+            List<SemanticGraphEdge> semanticGraph = Construct(cache, Parsed(1, 20, 0.9, 0), Parsed(2, 21, 0.8, 1), Parsed(3, 30, 0.7, 2), Parsed(9, 29, 0.7, 3));
 
-            Assert.Equal(new[] { (Item(1), 0), (Item(2), 1), (Item(3), 1) }, semanticGraph.Select(e => (e.OnthologyId, (int)e.Layer)));
+            Assert.Equal(new[] { (Item(1), 0), (Item(2), 1), (Item(3), 1), (Item(9), 1) }, semanticGraph.Select(e => (e.OnthologyId, (int)e.Layer)));
             Assert.Equal(LibId.GetULongId(910, 0), semanticGraph[0].IdA);
             Assert.Equal(11ul, semanticGraph[0].Level);
             Assert.Equal(0ul, semanticGraph[2].IdA);
             Assert.Equal(Concept(3), semanticGraph[2].IdB);
+            Assert.Equal((0ul, 0ul), (semanticGraph[3].Level, semanticGraph[3].Lib));
+
+            Assert.Equal(new[] { 0, 0, 1 }, Construct(cache, Parsed(1, 20, 0.9, 0), Parsed(8, 20, 0.9, 1), Parsed(2, 21, 0.8, 2)).Select(e => (int)e.Layer));
         }
 
         [Fact]
@@ -212,9 +221,15 @@ namespace OntologyTool.Core.Tests
         [Fact]
         public void LoadErrorsAreLogged()
         {
+            LibrariesCacheData loaded = Load();
             _knowledgeBase.FailGraphRequests("500", "down");
-            LibrariesCacheData cache = Load();
+            loaded.UpdateLibraries();
             Assert.EndsWith("down", Assert.Single(_log.Errors));
+            Assert.Equal(101u, loaded.GetOntologyTool(1u).Beloid.Id);
+
+            _log.Errors.Clear();
+            LibrariesCacheData cache = Load();
+            Assert.Single(_log.Errors);
             Assert.Null(cache.GetOntologyTool(1u).Beloid);
 
             _log.Errors.Clear();
