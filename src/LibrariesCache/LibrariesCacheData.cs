@@ -453,7 +453,7 @@ namespace OntologyTool.Core.LibrariesCache
 
                 foreach (ulong ruleId in generalizedRules)
                 {
-                    ulong _ruleId = Convert.ToUInt64(ruleId);
+                    ulong _ruleId = ruleId;
                     if (!relations.ContainsKey(_ruleId))
                         continue;
 
