@@ -613,8 +613,8 @@ namespace OntologyTool.Core.LibrariesCache
                         {
                             Id = (ulong)savedConceptIndex,
                             OnthologyId = anthologyElementId,
-                            Level = (ulong)(_libraryTree[anthologyElementId].EdgeType?.IdB ?? 0),
-                            Lib = (ulong)(_libraryTree[anthologyElementId].Beloid?.IdB ?? 0),
+                            Level = _libraryTree[anthologyElementId].EdgeType?.IdB ?? 0,
+                            Lib = _libraryTree[anthologyElementId].Beloid?.IdB ?? 0,
                             IdA = LibId.GetULongId((ushort)startPoint.Lib, (uint)startPoint.Id),
                             LevelA = 0,
                             IdB = conceptEntityList[currentConceptIndex].IdConcept,
@@ -629,8 +629,8 @@ namespace OntologyTool.Core.LibrariesCache
                         {
                             Id = (ulong)semanticGraph.Count,
                             OnthologyId = anthologyElementId,
-                            Level = (ulong)(_libraryTree[anthologyElementId].EdgeType?.IdB ?? 0),
-                            Lib = (ulong)(_libraryTree[anthologyElementId].Beloid?.IdB ?? 0),
+                            Level = _libraryTree[anthologyElementId].EdgeType?.IdB ?? 0,
+                            Lib = _libraryTree[anthologyElementId].Beloid?.IdB ?? 0,
                             IdA = LibId.GetULongId((ushort)startPoint.Lib, (uint)startPoint.Id),
                             LevelA = 0,
                             IdB = conceptEntityList[currentConceptIndex].IdConcept,
@@ -787,8 +787,8 @@ namespace OntologyTool.Core.LibrariesCache
                                 {
                                     Id = (ulong)item,
                                     OnthologyId = matchingElementId,
-                                    Level = (ulong)(_libraryTree[matchingElementId].EdgeType?.IdB ?? 0),
-                                    Lib = (ulong)(_libraryTree[matchingElementId].Beloid?.IdB ?? 0),
+                                    Level = _libraryTree[matchingElementId].EdgeType?.IdB ?? 0,
+                                    Lib = _libraryTree[matchingElementId].Beloid?.IdB ?? 0,
                                     IdA = semanticGraph[semanticGraphIterator].Id,
                                     LevelA = 0,
                                     IdB = conceptEntityList[currentConceptIndex].IdConcept,
@@ -805,8 +805,8 @@ namespace OntologyTool.Core.LibrariesCache
                             {
                                 Id = (ulong)semanticGraph.Count,
                                 OnthologyId = matchingElementId,
-                                Level = (ulong)(_libraryTree[matchingElementId].EdgeType?.IdB ?? 0),
-                                Lib = (ulong)(_libraryTree[matchingElementId].Beloid?.IdB ?? 0),
+                                Level = _libraryTree[matchingElementId].EdgeType?.IdB ?? 0,
+                                Lib = _libraryTree[matchingElementId].Beloid?.IdB ?? 0,
                                 IdA = semanticGraph[semanticGraphIterator].Id,
                                 LevelA = 0,
                                 IdB = conceptEntityList[currentConceptIndex].IdConcept,
