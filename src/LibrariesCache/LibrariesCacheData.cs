@@ -265,8 +265,8 @@ namespace OntologyTool.Core.LibrariesCache
             foreach (var id in _libraryTree.Keys)
             {
 
-                // Value parameters are built before satellites and orientation are set. The shown
-                // code does not tie their content to those later steps.
+                // Value parameters are built from the value edges alone, so they do not depend on
+                // the satellites and orientation set below.
                 _libraryTree[id].ConstructValueParams();
 
                 List<FieldsBooleanDB> tempBooleansData;
